@@ -78,6 +78,10 @@ namespace EtIPAdapter
         public byte bMinorRevision;
     }
 
+    public struct EPATH
+    {
+    }
+
     public struct EtIPEPATHObjectRequest
     {
         /// <summary>

@@ -3,7 +3,6 @@ using System.IO.Ports;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
-using NSharp.Networking.EtIP;
 
 
 using EtIPAdapter;
@@ -124,10 +123,10 @@ namespace SeldeBex
                 EtIPAdapter.LogEventType eve = (EtIPAdapter.LogEventType)nEvent;
                 switch (eve)
                 {
-                    case EtIPAdapter.LogEventType.NM_REQUEST_INVALID_PATH:
+                    case EtIPAdapter.LogEventType.NM_REQUEST_FAILED_INVALID_NETWORK_PATH:
                         Console.WriteLine("Request {0} failed - invalid network path", nParam1);
                         break;
-                    case EtIPAdapter.LogEventType.NM_REQUEST_TIMEOUT:
+                    case EtIPAdapter.LogEventType.NM_REQUEST_TIMED_OUT:
                         Console.WriteLine("Request {0} failed - timed out waiting for response", nParam1);
                         break;
                     case EtIPAdapter.LogEventType.NM_REQUEST_RESPONSE_RECEIVED:

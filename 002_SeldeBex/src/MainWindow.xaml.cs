@@ -314,13 +314,13 @@ namespace SeldeBex
                 int usrStatus = (this.listViewClients.SelectedItem as ClientDevices).Status;
                 switch (usrStatus)
                 {
-                    case (int)Enum_Statuses.CLIENT_RETRIEVED_BY_NETIDENT_SCAN:
+                    case (int)CommonUtils.Status.NETIDENT_SCAN:
                         statString = statString + "Device retrieved by NetIdent Scan";
                         break;
-                    case (int)Enum_Statuses.CLIENT_CONF_FAILED:
+                    case (int)CommonUtils.Status.SETTING_KO:
                         statString = statString + "Network settings configuration failed on device";
                         break;
-                    case (int)Enum_Statuses.CLIENT_CONF_OK:
+                    case (int)CommonUtils.Status.STATIC_IP_OK:
                         statString = statString + "Network settings configuration successfully performed on device";
                         break;
                     default:
@@ -652,7 +652,7 @@ namespace SeldeBex
         /// <summary>
         /// Order matters: the device first gets a provisional address in the adapter's range via
         /// NetIdent, and the EtherNet/IP stage then reaches it through that address to write the
-        /// permanent settings. Every failure path marks the client CLIENT_CONF_FAILED.
+        /// permanent settings. Every failure path marks the client Status.SETTING_KO.
         /// </summary>
         private void SetClientSettings(ClientDevices clientToSet)
         {
@@ -677,18 +677,18 @@ namespace SeldeBex
                         if (this.SetEthernetIPSettings(clientToSet) == true)
                         {
                             this.logFromMainThread("Ethernet/IP device settings assignment OK (" + clientToSet.EthAddress + ":" + clientToSet.IPAddress + ")", LogLevel.Info);
-                            clientToSet.SetStatus((int)Enum_Statuses.CLIENT_CONF_OK);
+                            clientToSet.SetStatus((int)CommonUtils.Status.STATIC_IP_OK);
                         }
                         else
                         {
                             this.logFromMainThread("Ethernet/IP device settings assignment failed (" + clientToSet.EthAddress + ")", LogLevel.Warn);
-                            clientToSet.SetStatus((int)Enum_Statuses.CLIENT_CONF_FAILED);
+                            clientToSet.SetStatus((int)CommonUtils.Status.SETTING_KO);
                         }
                     }
                     else
                     {
                         this.logFromMainThread("NetIdent IP address assignment failed (" + clientToSet.EthAddress + ")", LogLevel.Warn);
-                        clientToSet.SetStatus((int)Enum_Statuses.CLIENT_CONF_FAILED);
+                        clientToSet.SetStatus((int)CommonUtils.Status.SETTING_KO);
                     }
 
                 }
@@ -696,14 +696,14 @@ namespace SeldeBex
                 {
                     MessageBox.Show("Unable to find an available IP address to assign to the device provisionally via NetIdent", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                     this.logFromMainThread("Unable to find an available IP address to assign to the device provisionally via NetIdent (" + clientToSet.EthAddress + ")", LogLevel.Warn);
-                    clientToSet.SetStatus((int)Enum_Statuses.CLIENT_CONF_FAILED);
+                    clientToSet.SetStatus((int)CommonUtils.Status.SETTING_KO);
                 }
             }
             else
             {
                 MessageBox.Show("NetIdent address assignment is not allowed on devices with no valid IP address assigned yet", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                 this.logFromMainThread("NetIdent address assignment is not allowed on devices with no valid IP address assigned yet (" + clientToSet.EthAddress + ")", LogLevel.Warn);
-                clientToSet.SetStatus((int)Enum_Statuses.CLIENT_CONF_FAILED);
+                clientToSet.SetStatus((int)CommonUtils.Status.SETTING_KO);
             }
 
             this.SetDefaultGeneralStatusTBox();
@@ -753,13 +753,13 @@ namespace SeldeBex
                 this.logFromExternalThread("Received IDENTIFY REPLY packet from client with MAC " + d_NetIdent.dData.DevEthAddress, LogLevel.Info);
                 // Missing validity flags are logged but do not reject the reply; the device is
                 // still inserted or updated.
-                if ((d_NetIdent.dData.Flags & (uint)Enum_NetIdentFieldFlags.VALID_DEVICE_TYPE) == 0)
+                if ((d_NetIdent.dData.Flags & CommonUtils.NID_FLAG_DEVICE_TYPE) == 0)
                     this.logFromExternalThread("WARNING: flag Device Type not set as valid", LogLevel.Warn);
-                if ((d_NetIdent.dData.Flags & (uint)Enum_NetIdentFieldFlags.VALID_SERIAL_NUM) == 0)
+                if ((d_NetIdent.dData.Flags & CommonUtils.NID_FLAG_SERIAL_NUMBER) == 0)
                     this.logFromExternalThread("WARNING: flag Serial Number not set as valid", LogLevel.Warn);
-                if ((d_NetIdent.dData.Flags & (uint)Enum_NetIdentFieldFlags.VALID_ETHERNET_ADDRESS) == 0)
+                if ((d_NetIdent.dData.Flags & CommonUtils.NID_FLAG_ETHERNET_ADDRESS) == 0)
                     this.logFromExternalThread("WARNING: flag Ethernet Address not set as valid", LogLevel.Warn);
-                if ((d_NetIdent.dData.Flags & (uint)Enum_NetIdentFieldFlags.VALID_IP_ADDRESS) == 0)
+                if ((d_NetIdent.dData.Flags & CommonUtils.NID_FLAG_IP_ADDRESS) == 0)
                     this.logFromExternalThread("WARNING: flag IP Address not set as valid", LogLevel.Warn);
 
                 //Insert in collection
@@ -801,9 +801,9 @@ namespace SeldeBex
             if (d_NetIdent.dData.MagicCookie.Equals("HINI"))
             {
                 this.logFromExternalThread("Received SET IP ADDRESS REPLY packet from client with MAC " + d_NetIdent.dData.DevEthAddress, LogLevel.Info);
-                if ((d_NetIdent.dData.Flags & (uint)Enum_NetIdentFieldFlags.VALID_ETHERNET_ADDRESS) == 0)
+                if ((d_NetIdent.dData.Flags & CommonUtils.NID_FLAG_ETHERNET_ADDRESS) == 0)
                     this.logFromExternalThread("WARNING: flag Ethernet Address not set as valid", LogLevel.Warn);
-                if ((d_NetIdent.dData.Flags & (uint)Enum_NetIdentFieldFlags.VALID_IP_ADDRESS) == 0)
+                if ((d_NetIdent.dData.Flags & CommonUtils.NID_FLAG_IP_ADDRESS) == 0)
                     this.logFromExternalThread("WARNING: flag IP Address not set as valid", LogLevel.Warn);
 
                 //update current value in collection
