@@ -143,16 +143,13 @@ namespace EtIPAdapter
         }
 
         /// <summary>
-        /// Hands over the kept reply of request id; false if there is none.
+        /// Hands over the reply kept for request id until the adapter stops; false if there is none.
         /// </summary>
         public static bool GetUnconnectedResponse(int id, ref EtIPObjectResponse response)
         {
             lock (sync)
             {
-                if (!responses.Remove(id, out EtIPObjectResponse kept))
-                    return false;
-                response = kept;
-                return true;
+                return responses.TryGetValue(id, out response);
             }
         }
 
