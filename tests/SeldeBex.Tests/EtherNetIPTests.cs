@@ -77,9 +77,10 @@ namespace SeldeBex.Tests
         }
 
         /// <summary>
-        /// CEthernetIP's own handler, with the events it is given recorded.
+        /// CEthernetIP's own handler, with the events it is given recorded. Call it after
+        /// CEthernetIP's constructor, which registers the handler alone.
         /// </summary>
-        private static ConcurrentQueue<int[]> RecordEvents(CEthernetIP ethernetIP)
+        private static ConcurrentQueue<int[]> RecordEvents()
         {
             ConcurrentQueue<int[]> events = new ConcurrentQueue<int[]>();
             EtIPAdapter.EtIPAdapter.RegisterEventCallBack((nEvent, nParam1, nParam2) =>
@@ -103,7 +104,7 @@ namespace SeldeBex.Tests
             using (DeviceHost devices = new DeviceHost(new[] { "00-02-A2-00-00-31/127.0.0.31" }))
             {
                 CEthernetIP ethernetIP = new CEthernetIP(AdapterIp);
-                ConcurrentQueue<int[]> events = RecordEvents(ethernetIP);
+                ConcurrentQueue<int[]> events = RecordEvents();
 
                 // No device on that address
                 ethernetIP.IPAddress = "127.0.0.39";
@@ -148,7 +149,7 @@ namespace SeldeBex.Tests
         public void RequestsTheAdapterCannotTake_ReturnACodeAndCallNothingBack()
         {
             CEthernetIP ethernetIP = new CEthernetIP(AdapterIp);
-            ConcurrentQueue<int[]> events = RecordEvents(ethernetIP);
+            ConcurrentQueue<int[]> events = RecordEvents();
             EtIPObjectRequest request = EtIPAdapter.EtIPAdapter.CreateEtIPObjectRequest();
             request.networkPath = "127.0.0.41";
             request.iDataSize = 1503;
@@ -181,7 +182,7 @@ namespace SeldeBex.Tests
             try
             {
                 CEthernetIP ethernetIP = new CEthernetIP(AdapterIp);
-                ConcurrentQueue<int[]> events = RecordEvents(ethernetIP);
+                ConcurrentQueue<int[]> events = RecordEvents();
                 EtIPObjectRequest request = EtIPAdapter.EtIPAdapter.CreateEtIPObjectRequest();
                 request.networkPath = "127.0.0.51";
                 request.bService = CIPServices.SVC_GET_ATTR_SINGLE;
