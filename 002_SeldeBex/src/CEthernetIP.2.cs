@@ -172,27 +172,30 @@ namespace SeldeBex
                         }
                         else
                         {
-                            dataSize = ObjectResponse.iDataSize;
+                            // Callers poll dataSize from their own thread, so it is set only
+                            // once the bytes are in place.
+                            UInt16 size = ObjectResponse.iDataSize;
 
                             // A response longer than the buffer is cut to MAX_DATA_BYTES and the
                             // surplus bytes are dropped.
-                            if (dataSize > MAX_DATA_BYTES)
+                            if (size > MAX_DATA_BYTES)
                             {
-                                dataSize = MAX_DATA_BYTES;
+                                size = MAX_DATA_BYTES;
                             }
 
-                            for (int i = 0; i < dataSize; i++)
+                            for (int i = 0; i < size; i++)
                             {
                                 data[i] = ObjectResponse.responseData[i];
                             }
 
                             // An empty success is stored as the single byte 0x77, so after any
                             // received response dataSize is never zero.
-                            if (dataSize == 0)
+                            if (size == 0)
                             {
                                 data[0] = 0x77;
-                                dataSize = 1;
+                                size = 1;
                             }                              
+                            dataSize = size;
                         }                       
                         break;
                     default:
@@ -272,7 +275,8 @@ namespace SeldeBex
         /// Precondition: data and dataSize must still hold the reply from
         /// SendUCMMTCPIPGetConfigurationControlReq. Only byte 0 is replaced by the mode
         /// (MODE_STATIC_IP, MODE_BOOTP or MODE_DHCP), and the remaining bytes are sent back as
-        /// read. With dataSize at zero, no data is sent.
+        /// read. With dataSize at zero, no data is sent. The buffer is cleared before the send, so a
+        /// reply cannot arrive before the reset.
         /// </summary>
         public bool SendUCMMTCPIPSetConfigurationControlReq(byte tcpIpConfMod)
         {
@@ -295,6 +299,7 @@ namespace SeldeBex
 
             ObjectRequest.iMember = NM_INVALID_MEMBER;
             ObjectRequest.iDataSize = dataSize;
+            ResetData();
 
             // Returns false only when the send itself is rejected. The device's answer comes later
             // through LogEvent.
@@ -342,7 +347,7 @@ namespace SeldeBex
 
         /// <summary>
         /// Relies on the preceding Get. Bytes 0-11 are overwritten with the new addresses, and the
-        /// rest of the dataSize bytes are sent back unchanged.
+        /// rest of the dataSize bytes are sent back unchanged. The buffer is cleared before the send.
         /// </summary>
         public bool SendUCMMTCPIPSetInterfaceReq(string ipAddressToSet, string subnetMaskToSet, string gatewayToSet)
         {
@@ -360,8 +365,8 @@ namespace SeldeBex
             byte[] arrSubnetMask = CommonUtils.SplitNetAddress(subnetMaskToSet);
             byte[] arrGateway = CommonUtils.SplitNetAddress(gatewayToSet);
 
-            // An address that cannot be split leaves its field holding the previously read bytes.
-            // The request is still sent, but the method returns false.
+            // An address that cannot be split leaves the request unsent, and the method returns
+            // false.
             if (arrIpAddress != null)
             {
                 data[POS_IP_ADDRESS_OCTET_3] = arrIpAddress[POS_ARR_OCTET_3];
@@ -389,6 +394,11 @@ namespace SeldeBex
             }
             else returnValue = false;
 
+            if (!returnValue)
+            {
+                return returnValue;
+            }
+
             for (int i = 0; i < dataSize; i++)
             {
                 ObjectRequest.requestData[i] = data[i];
@@ -396,6 +406,7 @@ namespace SeldeBex
 
             ObjectRequest.iMember = NM_INVALID_MEMBER;
             ObjectRequest.iDataSize = dataSize;
+            ResetData();
 
             gRequest = EtIPAdapter.EtIPAdapter.SendUnconnectedRequest(ref ObjectRequest);
 

@@ -144,16 +144,18 @@ namespace SeldeBex
                         }
                         else
                         {
-                            dataSize = clDataResp.iDataSize;
+                            // Callers poll dataSize from their own thread, so it is set only
+                            // once the bytes are in place.
+                            ushort size = clDataResp.iDataSize;
 
                             // Clamped so the copy cannot run past the 100-byte buffer. Extra bytes
                             // are dropped.
-                            if (dataSize > CEthernetIP.MAX_DATA_BYTES)
+                            if (size > CEthernetIP.MAX_DATA_BYTES)
                             {
-                                dataSize = CEthernetIP.MAX_DATA_BYTES;
+                                size = CEthernetIP.MAX_DATA_BYTES;
                             }
 
-                            for (int index = 0; index < dataSize; index++)
+                            for (int index = 0; index < size; index++)
                             {
                                 data[index] = clDataResp.responseData[index];
                             }
@@ -161,11 +163,12 @@ namespace SeldeBex
                             // A successful reply with no payload still leaves dataSize at 1,
                             // holding 0x77. A size of 0 therefore means no response has been
                             // stored since the last reset or construction.
-                            if (dataSize == 0)
+                            if (size == 0)
                             {
                                 data[0] = 0x77;
-                                dataSize = 0x1;
+                                size = 0x1;
                             }
+                            dataSize = size;
                         }
                         break;
                     default:
@@ -240,8 +243,8 @@ namespace SeldeBex
         /// <summary>
         /// Only data[0] is replaced. The payload is the first dataSize bytes of the shared buffer,
         /// so its length comes from the last stored response, normally the get of this same
-        /// attribute. With dataSize 0 the request carries no data. Returns false only when the send
-        /// fails.
+        /// attribute. With dataSize 0 the request carries no data. The buffer is cleared before the
+        /// send, so a reply cannot arrive before the reset. Returns false only when the send fails.
         /// </summary>
         public bool SendUCMMTCPIPSetConfigurationControlReq(byte tcpIpConfMod)
         {
@@ -264,6 +267,7 @@ namespace SeldeBex
 
             outReq.iMember = UInt32.MaxValue;                                                               // N/A
             outReq.iDataSize = dataSize;                                                                    // Data size
+            ResetData();
 
             // Send request
             gRequest = EtIPAdapter.EtIPAdapter.SendUnconnectedRequest(ref outReq);                         // Sending Request
@@ -309,8 +313,8 @@ namespace SeldeBex
         /// <summary>
         /// Writes address, mask and gateway into the last interface configuration read and sends it
         /// back. Bytes after 11 go out exactly as they were read, so the response to
-        /// SendUCMMTCPIPGetInterfaceReq must be in the buffer first. Returns false if any string
-        /// does not split or the send fails.
+        /// SendUCMMTCPIPGetInterfaceReq must be in the buffer first, and is cleared before the send.
+        /// Returns false, sending nothing, if any string does not split, or if the send fails.
         /// </summary>
         public bool SendUCMMTCPIPSetInterfaceReq(string ipAddressToSet, 
                                                  string subnetMaskToSet, 
@@ -372,6 +376,11 @@ namespace SeldeBex
                 retVal = false;
             }
 
+            if (!retVal)
+            {
+                return retVal;
+            }
+
             // The payload length is whatever the last response left in dataSize, not a fixed 12
             // bytes.
             for (int index = 0; index < dataSize; index++)
@@ -381,6 +390,7 @@ namespace SeldeBex
 
             outReq.iMember = UInt32.MaxValue;                                                               // N/A
             outReq.iDataSize = dataSize;                                                                    // Data size
+            ResetData();
 
             // Send request
             gRequest = EtIPAdapter.EtIPAdapter.SendUnconnectedRequest(ref outReq);                         // Sending Request

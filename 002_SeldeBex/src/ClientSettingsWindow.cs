@@ -128,12 +128,6 @@ namespace SeldeBex
             // Must run before anything below uses the named text boxes, since they are created
             // here.
             this.InitializeComponent();
-
-            // The XAML bindings resolve against this window's own Part properties. TextBox.Text
-            // binds two-way by default, and with UpdateSourceTrigger=PropertyChanged each
-            // keystroke is written back, so btnOK_Click reads the Part properties rather than the
-            // boxes.
-            this.DataContext = this;
     
             // use the device Ethernet address in the window title
             this.Title = "IP Configuration for " + clientDevice.EthAddress;
@@ -156,6 +150,12 @@ namespace SeldeBex
             // A part is filled only when its source string is a four-part IPv4 address; otherwise
             // that group of Part properties stays null.
             this.SetClientFields();
+
+            // The XAML bindings resolve against this window's own Part properties. TextBox.Text
+            // binds two-way by default, and with UpdateSourceTrigger=PropertyChanged each
+            // keystroke is written back, so btnOK_Click reads the Part properties rather than the
+            // boxes. Set once the parts are filled, since they raise no change notification.
+            this.DataContext = this;
             
             // Stays false unless OK passes every check. Cancel or closing from the title bar
             // leaves it false, and the caller must test it before reading the *Setting strings.

@@ -57,9 +57,6 @@ namespace SeldeBex
 
             this.InitializeComponent();
 
-            // The window itself is the binding source for its fields
-            this.DataContext = this;
-
             this.Title = "IP Configuration for " + clientDevice.EthAddress;
             this.clientDeviceSetting = clientDevice;
             this.clientsColl = clients;
@@ -76,6 +73,10 @@ namespace SeldeBex
             GatewaySetting = DefaultGateway;
 
             SetClientFields();  // Do this before the TextChanged event is setup to avoid extra calls - will work either way
+
+            // The window itself is the binding source for its fields. Set once the parts are
+            // filled, since they raise no change notification for the bindings to see.
+            this.DataContext = this;
 
             bNewSettingsOK = false;
 

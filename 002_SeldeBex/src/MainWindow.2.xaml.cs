@@ -546,10 +546,9 @@ namespace SeldeBex
                 else
                 {
                     bool bTest;
+                    // The request clears the previous reply before it is sent, so the size check
+                    // below counts only the reply to this request.
                     bTest = objEthernetIP.SendUCMMTCPIPSetConfigurationControlReq(0);
-                    // Clears the previous reply so the size check below counts only the reply to
-                    // this request.
-                    objEthernetIP.ResetData();
                     if (bTest)
                     {
                         while ((objEthernetIP.GetDataSize() != 1) && (iTmpSec < 20))
@@ -592,7 +591,6 @@ namespace SeldeBex
                                 else
                                 {
                                     bool bTest1 = objEthernetIP.SendUCMMTCPIPSetInterfaceReq(clientToSet.IPAddress, clientToSet.SubnetMask, clientToSet.Gateway);
-                                    objEthernetIP.ResetData();
                                     if (bTest1)
                                     {
                                         while ((objEthernetIP.GetDataSize() != 1) && (iTmpSec < 20))
@@ -929,7 +927,8 @@ namespace SeldeBex
             {
                 try
                 {
-                    StreamReader readFile = new StreamReader(tmpAppConfigFile);
+                    // Disposed on leaving the try, also when deserialization throws
+                    using StreamReader readFile = new StreamReader(tmpAppConfigFile);
                     config = (EIPCTConfig)configSerializer.Deserialize(readFile);
                     readFile.Close();
                     bRet = true;

@@ -548,8 +548,6 @@ namespace SeldeBex
                 {
                     //Enable STATIC IP ADDRESS disabling DHCP and BOOTP clients
                     bool bSent = this.objEthernetIP.SendUCMMTCPIPSetConfigurationControlReq(0);
-                    //Reset Data
-                    this.objEthernetIP.ResetData();
                     //Check if REQUEST packet sent successfully
                     if (bSent == true)
                     {
@@ -922,8 +920,8 @@ namespace SeldeBex
             {
                 try
                 {
-                    //Open the serialization file
-                    StreamReader reader = new StreamReader(path2Open);
+                    //Open the serialization file; disposed on leaving the try, also when it throws
+                    using StreamReader reader = new StreamReader(path2Open);
 
                     //Deserialize
                     this.config = (EIPCTConfig)this.configSerializer.Deserialize(reader);

@@ -39,6 +39,8 @@ namespace SeldeBex
             _timer = new DispatcherTimer();
             _timer.Interval = TimeSpan.FromSeconds(1); //Update progress bar in every second
             _timer.Tick += _timer_Tick;
+            // However the window closes, its timer stops with it
+            Closed += delegate { _timer.Stop(); };
         }
 
         /// <summary>

@@ -40,6 +40,8 @@ namespace SeldeBex
             _timer = new DispatcherTimer();
             _timer.Interval = TimeSpan.FromSeconds(1.0);
             _timer.Tick += _timer_Tick;
+            // However the window closes, its timer stops with it
+            Closed += delegate { _timer.Stop(); };
         }
 
         TimeSpan TENTH_SECOND = TimeSpan.FromSeconds(0.1);

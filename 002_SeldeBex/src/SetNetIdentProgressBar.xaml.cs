@@ -38,6 +38,8 @@ namespace SeldeBex
             _timer = new DispatcherTimer();
             _timer.Interval = TimeSpan.FromSeconds(1.0);
             _timer.Tick += _timer_Tick;
+            // However the window closes, its timer stops with it
+            Closed += delegate { _timer.Stop(); };
 
             // Prevent the window from being closed with Alt+F4
             this.KeyDown += wnd_KeyDown;

@@ -39,12 +39,7 @@ namespace SeldeBex.Tests
                 Assert.Equal(4, WaitForData(ethernetIP, 4));
                 Assert.Equal(CEthernetIP.MODE_DHCP, ethernetIP.GetRespDataByte());
 
-                // The device answers once the buffer is reset, as over the network
-                lock (devices.Devices)
-                {
-                    Assert.True(ethernetIP.SendUCMMTCPIPSetConfigurationControlReq(CEthernetIP.MODE_STATIC_IP));
-                    ethernetIP.ResetData();
-                }
+                Assert.True(ethernetIP.SendUCMMTCPIPSetConfigurationControlReq(CEthernetIP.MODE_STATIC_IP));
                 Assert.Equal(1, WaitForData(ethernetIP, 1));
                 Assert.Equal(CommonUtils.ETH_IP_RESP_PACK_OK, ethernetIP.GetRespDataByte());
 
@@ -53,11 +48,7 @@ namespace SeldeBex.Tests
                 Assert.True(WaitForData(ethernetIP, 20) >= 20);
                 Assert.Equal("127.0.0.21", ReadAddress(0));
 
-                lock (devices.Devices)
-                {
-                    Assert.True(ethernetIP.SendUCMMTCPIPSetInterfaceReq("127.0.0.22", "255.255.0.0", "127.0.0.254"));
-                    ethernetIP.ResetData();
-                }
+                Assert.True(ethernetIP.SendUCMMTCPIPSetInterfaceReq("127.0.0.22", "255.255.0.0", "127.0.0.254"));
                 Assert.Equal(1, WaitForData(ethernetIP, 1));
                 Assert.Equal(CommonUtils.ETH_IP_RESP_PACK_OK, ethernetIP.GetRespDataByte());
 
@@ -136,6 +127,15 @@ namespace SeldeBex.Tests
                 Assert.Equal((int)LogEventType.NM_REQUEST_RESPONSE_RECEIVED, WaitForEvent(events)[0]);
                 Assert.Equal(1, ethernetIP.GetDataSize());
                 Assert.Equal(CommonUtils.ETH_IP_RESP_PACK_ERROR, ethernetIP.GetRespDataByte());
+
+                // A gateway that doesn't split: nothing is sent, the device keeps its settings
+                ethernetIP.SendUCMMTCPIPGetInterfaceReq();
+                Assert.Equal((int)LogEventType.NM_REQUEST_RESPONSE_RECEIVED, WaitForEvent(events)[0]);
+                Assert.False(ethernetIP.SendUCMMTCPIPSetInterfaceReq("127.0.0.32", "255.255.0.0", "1.2.3"));
+                ethernetIP.SendUCMMTCPIPGetInterfaceReq();
+                Assert.Equal((int)LogEventType.NM_REQUEST_RESPONSE_RECEIVED, WaitForEvent(events)[0]);
+                Assert.Equal("127.0.0.31 255.255.255.0", ReadAddress(0) + " " + ReadAddress(4));
+                Assert.True(events.IsEmpty);
 
                 // Addresses that don't split into four bytes
                 ethernetIP.IPAddress = "";
