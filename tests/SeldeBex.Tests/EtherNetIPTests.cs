@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using EipDevice;
 using EtIPAdapter;
 using SeldeBex;
@@ -168,17 +169,18 @@ namespace SeldeBex.Tests
         [Fact]
         public void DeviceThatNeverAnswers_RequestTimesOut()
         {
-            // Takes the session, then stays silent
+            // Takes the session, then stays silent. It runs on a thread of its own: a busy thread
+            // pool could hold the session reply past the timeout.
             TcpListener silent = new TcpListener(IPAddress.Parse("127.0.0.51"), EtIPAdapter.EtIPAdapter.ETHERNET_IP_PORT);
             silent.Start();
-            silent.AcceptTcpClientAsync().ContinueWith(accepted =>
+            Task.Factory.StartNew(() =>
             {
-                NetworkStream stream = accepted.Result.GetStream();
+                NetworkStream stream = silent.AcceptTcpClient().GetStream();
                 byte[] registerSession = new byte[28];
                 stream.ReadExactly(registerSession);
                 registerSession[4] = 1;
                 stream.Write(registerSession);
-            });
+            }, TaskCreationOptions.LongRunning);
             try
             {
                 CEthernetIP ethernetIP = new CEthernetIP(AdapterIp);
