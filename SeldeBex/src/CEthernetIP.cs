@@ -139,7 +139,7 @@ namespace SeldeBex
                         {
 
                             Console.WriteLine("Error response for request {0}: {1}", nParam1, clDataResp.errorDescription);
-                            data[0] = 0x88;     // Marker for an error response
+                            data[0] = CommonUtils.ETH_IP_RESP_PACK_ERROR;     // Marker for an error response
                             dataSize = 0x1;
                         }
                         else
@@ -165,7 +165,7 @@ namespace SeldeBex
                             // stored since the last reset or construction.
                             if (size == 0)
                             {
-                                data[0] = 0x77;
+                                data[0] = CommonUtils.ETH_IP_RESP_PACK_OK;
                                 size = 0x1;
                             }
                             dataSize = size;

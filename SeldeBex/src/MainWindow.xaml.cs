@@ -64,11 +64,11 @@ namespace SeldeBex
             this.DataContext = this;
             Process currentProcess = Process.GetCurrentProcess();
             this.clientsSerializationFile = "";
-            this.Title = "EIP Configuration Tool *** " + this.clientsSerializationFile;
+            this.Title = CommonUtils.DEFAULT_MAIN_WINDOW_TITLE + this.clientsSerializationFile;
 
             // The process list includes this process, so more than one entry means another
             // instance with the same name is running.
-            if (Process.GetProcessesByName(currentProcess.ProcessName).Length > 1)
+            if (Process.GetProcessesByName(currentProcess.ProcessName).Length > CommonUtils.MAX_PROC_INSTANCES_ALLOWED)
             {
                 MessageBox.Show("Another istance of this application (" + currentProcess.ProcessName + ") is already running. Close it before launching the application again", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                 // Shutdown only queues the exit; the constructor still returns normally. In this
@@ -86,7 +86,7 @@ namespace SeldeBex
                 //Provide the expected type to the serializer.
                 this.clientsSerializer = new XmlSerializer(typeof(ClientsCollection));
                 this.configSerializer = new XmlSerializer(typeof(EIPCTConfig));
-                this.logger = new NLogLogger("LogEIPConfigurationTool");
+                this.logger = new NLogLogger(CommonUtils.LOGGER_NAME);
                 LogMessage(this.logger, "***-------------------------Application started----------------------------***", LogLevel.Info);
 
                 //Init clients list
@@ -99,8 +99,8 @@ namespace SeldeBex
                 ResetListView();
 
                 //Get configuration folder path
-                this.confFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\" + "EIPCT" + "\\" + "config" + "\\";
-                this.serFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\" + "EIPCT" + "\\" + "serialization" + "\\";
+                this.confFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + CommonUtils.CONFIGURATION_FOLDER;
+                this.serFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + CommonUtils.SERIALIZATION_FOLDER;
                 Directory.CreateDirectory(this.confFolderPath);
                 Directory.CreateDirectory(this.serFolderPath);
 
@@ -114,9 +114,9 @@ namespace SeldeBex
                 else
                 {
                     this.config = new EIPCTConfig();
-                    this.SubnetMask = "255.255.255.0";
-                    this.Gateway = "0.0.0.0";
-                    this.ScanSecsTimeout = 10;
+                    this.SubnetMask = CommonUtils.DEFAULT_SUBNET_MASK;
+                    this.Gateway = CommonUtils.DEFAULT_GATEWAY;
+                    this.ScanSecsTimeout = CommonUtils.DEFAULT_SCAN_SECS_TIMEOUT;
                     this.config.SetProperties(this.SubnetMask, this.Gateway, this.ScanSecsTimeout);
                 }
 
@@ -379,7 +379,7 @@ namespace SeldeBex
             {
                 this.logFromMainThread("Devices collection cleared", LogLevel.Info);
                 this.clientsSerializationFile = "";
-                this.Title = "EIP Configuration Tool *** " + this.clientsSerializationFile;
+                this.Title = CommonUtils.DEFAULT_MAIN_WINDOW_TITLE + this.clientsSerializationFile;
             }
             else
             {
@@ -470,7 +470,7 @@ namespace SeldeBex
                     pbWindow.Owner = this;
 
                     //Send NetIdent Request
-                    cNetIdent.SendNetIdentSetIpAddressReqMessage(clientToSet.NetIdentIpAddress, clientToSet.NetIdentEthernetAddress, clientToSet.NetIdentSerialNumber, clientToSet.NetIdentDeviceType, 10, pbWindow);
+                    cNetIdent.SendNetIdentSetIpAddressReqMessage(clientToSet.NetIdentIpAddress, clientToSet.NetIdentEthernetAddress, clientToSet.NetIdentSerialNumber, clientToSet.NetIdentDeviceType, CommonUtils.DEFAULT_NETIDENT_SETADDR_SECS_TIMEOUT, pbWindow);
 
                     //Open Window Dialog 
                     pbWindow.ShowDialog();
@@ -534,9 +534,9 @@ namespace SeldeBex
                 //Send NetIdent getconfiguration command to check device capability
                 this.objEthernetIP.SendUCMMTCPIPGetConfigurationControlReq();
                 //Wait while a the RESPONSE packet is received
-                while (this.objEthernetIP.GetDataSize() < 4u && tmoCounter < 20)
+                while (this.objEthernetIP.GetDataSize() < CEthernetIP.CONF_CONTROL_RESPONSE_BYTES && tmoCounter < CommonUtils.ETHERNET_IP_MAX_READ_ATTEMPTS)
                 {
-                    Thread.Sleep(1000);
+                    Thread.Sleep(CommonUtils.ETHERNET_IP_SLEEP_MSEC);
                     tmoCounter++;
                     logFromMainThread("Ethernet/IP RESPONSE packet not received yet (GetConfigurationControlReq). Attempt n. " + tmoCounter, LogLevel.Warn);
                 }
@@ -544,28 +544,28 @@ namespace SeldeBex
 
                 // The reply must be exactly 4 bytes; a longer or shorter reply fails the stage
                 // just like a timeout.
-                if (this.objEthernetIP.GetDataSize() == 4)
+                if (this.objEthernetIP.GetDataSize() == CEthernetIP.CONF_CONTROL_RESPONSE_BYTES)
                 {
                     //Enable STATIC IP ADDRESS disabling DHCP and BOOTP clients
-                    bool bSent = this.objEthernetIP.SendUCMMTCPIPSetConfigurationControlReq(0);
+                    bool bSent = this.objEthernetIP.SendUCMMTCPIPSetConfigurationControlReq(CEthernetIP.MODE_STATIC_IP);
                     //Check if REQUEST packet sent successfully
                     if (bSent == true)
                     {
                         //Wait while a the RESPONSE packet is received
-                        while (this.objEthernetIP.GetDataSize() < 1u && tmoCounter < 20)
+                        while (this.objEthernetIP.GetDataSize() < CEthernetIP.SET_PACKETS_RESPONSE_BYTES && tmoCounter < CommonUtils.ETHERNET_IP_MAX_READ_ATTEMPTS)
                         {
-                            Thread.Sleep(1000);
+                            Thread.Sleep(CommonUtils.ETHERNET_IP_SLEEP_MSEC);
                             tmoCounter++;
                             logFromMainThread("Ethernet/IP RESPONSE packet not received yet (SetConfigurationControlReq). Attempt n. " + tmoCounter, LogLevel.Warn);
                         }
                         tmoCounter = 0;
 
                         // The set-configuration reply must be exactly 1 byte, and its value is
-                        // checked against 119 below.
-                        if (this.objEthernetIP.GetDataSize() == 1)
+                        // checked against ETH_IP_RESP_PACK_OK below.
+                        if (this.objEthernetIP.GetDataSize() == CEthernetIP.SET_PACKETS_RESPONSE_BYTES)
                         {
                             //Read response
-                            if (this.objEthernetIP.GetRespDataByte() == 119)
+                            if (this.objEthernetIP.GetRespDataByte() == CommonUtils.ETH_IP_RESP_PACK_OK)
                             {
                                 logFromMainThread("Static IP Mode enabling performed. SetConfigurationControl REQUEST packet successfully sent", LogLevel.Info);
 
@@ -577,9 +577,9 @@ namespace SeldeBex
                                 //Request the current TCP/IP interface settings
                                 this.objEthernetIP.SendUCMMTCPIPGetInterfaceReq();
                                 //Wait while a the RESPONSE packet is received
-                                while (this.objEthernetIP.GetDataSize() < 20u && tmoCounter < 20)
+                                while (this.objEthernetIP.GetDataSize() < CEthernetIP.TCP_IP_INTERFACE_RESPONSE_MIN_BYTES && tmoCounter < CommonUtils.ETHERNET_IP_MAX_READ_ATTEMPTS)
                                 {
-                                    Thread.Sleep(1000);
+                                    Thread.Sleep(CommonUtils.ETHERNET_IP_SLEEP_MSEC);
                                     tmoCounter++;
                                     logFromMainThread("Ethernet/IP RESPONSE packet not received yet (GetInterfaceReq). Attempt n. " + tmoCounter, LogLevel.Warn);
                                 }
@@ -587,7 +587,7 @@ namespace SeldeBex
 
                                 // Here a reply of 20 bytes or more is accepted, unlike the exact
                                 // sizes of the earlier stages.
-                                if (this.objEthernetIP.GetDataSize() >= 20u)
+                                if (this.objEthernetIP.GetDataSize() >= CEthernetIP.TCP_IP_INTERFACE_RESPONSE_MIN_BYTES)
                                 {
                                     //Set IP ADDRESS, NETWORK MASK and GATEWAY
                                     bool bSent2 = this.objEthernetIP.SendUCMMTCPIPSetInterfaceReq(clientToSet.IPAddress, clientToSet.SubnetMask, clientToSet.Gateway);
@@ -658,7 +658,7 @@ namespace SeldeBex
             CommonUtils.ChangeMouseCursor(Cursors.Wait);
             this.SetGeneralStatusTBox("Device configuration process in progress");
 
-            if (!string.IsNullOrWhiteSpace(clientToSet.IPAddressCurrent) && !clientToSet.IPAddressCurrent.Equals("0.0.0.0"))
+            if (!string.IsNullOrWhiteSpace(clientToSet.IPAddressCurrent) && !clientToSet.IPAddressCurrent.Equals(CommonUtils.DEFAULT_ZERO_ADDRESS))
             {
                 //Find an available IP address to assign to the device provisionally via NetIdent
                 string newProvIpAddress = this.GetAvailableIpAddress(AdapterIP);
@@ -746,7 +746,7 @@ namespace SeldeBex
         {
             // Replies whose MagicCookie is not "HINI" are only logged and never reach the
             // collection.
-            if (d_NetIdent.dData.MagicCookie.Equals("HINI"))
+            if (d_NetIdent.dData.MagicCookie.Equals(CommonUtils.NETIDENT_MAGIC_COOKIE))
             {
                 this.logFromExternalThread("Received IDENTIFY REPLY packet from client with MAC " + d_NetIdent.dData.DevEthAddress, LogLevel.Info);
                 // Missing validity flags are logged but do not reject the reply; the device is
@@ -796,7 +796,7 @@ namespace SeldeBex
         /// </summary>
         public void cNetIdent_SetAddrReply(cNetIdentStruct d_NetIdent)
         {
-            if (d_NetIdent.dData.MagicCookie.Equals("HINI"))
+            if (d_NetIdent.dData.MagicCookie.Equals(CommonUtils.NETIDENT_MAGIC_COOKIE))
             {
                 this.logFromExternalThread("Received SET IP ADDRESS REPLY packet from client with MAC " + d_NetIdent.dData.DevEthAddress, LogLevel.Info);
                 if ((d_NetIdent.dData.Flags & CommonUtils.NID_FLAG_ETHERNET_ADDRESS) == 0)
@@ -914,7 +914,7 @@ namespace SeldeBex
         private bool DeserializeEIPCTConfig()
         {
             bool retVal = false;
-            string path2Open = this.confFolderPath + "EIPCTConfig.xml";
+            string path2Open = this.confFolderPath + CommonUtils.CONFIGURATION_FILE;
 
             if (File.Exists(path2Open))
             {
@@ -940,7 +940,7 @@ namespace SeldeBex
         private bool SerializeEIPCTConfig()
         {
             bool retVal = false;
-            string path = this.confFolderPath + "EIPCTConfig.xml";
+            string path = this.confFolderPath + CommonUtils.CONFIGURATION_FILE;
 
             try
             {//Create a new file
