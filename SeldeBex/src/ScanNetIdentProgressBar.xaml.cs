@@ -136,7 +136,7 @@ namespace SeldeBex
                 // ReadBytes returns shorter arrays at the end of the stream instead of throwing,
                 // so a short reply gives truncated or empty trailing fields. A null Data throws
                 // before this try.
-                rdr = new System.IO.BinaryReader(reader); ;
+                rdr = new System.IO.BinaryReader(reader);
                 
                 dStruct.D_magicCookie = rdr.ReadBytes(4);
 
