@@ -591,8 +591,6 @@ namespace SeldeBex
                                 {
                                     //Set IP ADDRESS, NETWORK MASK and GATEWAY
                                     bool bSent2 = this.objEthernetIP.SendUCMMTCPIPSetInterfaceReq(clientToSet.IPAddress, clientToSet.SubnetMask, clientToSet.Gateway);
-                                    //Reset Data
-                                    this.objEthernetIP.ResetData();
                                     //Check if REQUEST packet sent successfully
                                     if (bSent2 == true)
                                     {
